@@ -100,7 +100,7 @@ namespace BATCHSHIPMENTS_EOD
                 string User1 = "ws.user";
                 string pws = "YOUR_X3_PASSWORD";
                 string user = User1 + ":" + pws;
-                System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create("http://x3.example:8124/soap-generic/syracuse/collaboration/syracuse/CAdxWebServiceXmlCC");
+                System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
                 byte[] data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                 string svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
@@ -255,11 +255,11 @@ namespace BATCHSHIPMENTS_EOD
             System.Net.Mail.SmtpClient objSMTPClient = new System.Net.Mail.SmtpClient();
             // Create the credentials
             objSMTPClient.UseDefaultCredentials = false;
-            objSMTPClient.Host = "smtp.office365.com";
+            objSMTPClient.Host = SMTPServer;
             System.Net.NetworkCredential yourCreds = new System.Net.NetworkCredential();
             yourCreds.UserName = "notifications@mailer.example";
             yourCreds.Password = "YOUR_SMTP_PASSWORD";
-            objSMTPClient.Port = 587;
+            objSMTPClient.Port = Convert.ToInt32(Port);
             objSMTPClient.EnableSsl = true;
             objSMTPClient.Credentials = yourCreds;
             try
@@ -275,6 +275,9 @@ namespace BATCHSHIPMENTS_EOD
         public string strLineItem = "";
         public string strLineNo = "";
         public string strLineQty = "";
+        public string ConnString = Environment.GetEnvironmentVariable("EOD_CONNSTRING") ?? "MultipleActiveResultSets=True;Data Source=sqlqa.example\\EMQA;Initial Catalog=XCarrier;User ID=QuabeNix;Password=YOUR_DB_PASSWORD";
+        public string X3Url = Environment.GetEnvironmentVariable("EOD_X3_URL") ?? "http://x3.example:8124/soap-generic/syracuse/collaboration/syracuse/CAdxWebServiceXmlCC";
+        public string X3LegacyUrl = Environment.GetEnvironmentVariable("EOD_X3_LEGACY_URL") ?? "http://x3-legacy.example:28880/adxwsvc/services/CAdxWebServiceXmlCC?wsdl";
         public void CreateBatchPurchaseInvoiceNew()
         {
             addquery("JOB STARTED AT" + DateTime.Today.ToString("yyyy-MM-dd") + ":" + DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString() + " " + DateTime.Now.Millisecond.ToString());
@@ -292,7 +295,6 @@ namespace BATCHSHIPMENTS_EOD
                 try
                 {
                     string res = "";
-                    string ConnString = "MultipleActiveResultSets=True;Data Source=sqlqa.example\\EMQA;Initial Catalog=XCarrier;User ID=QuabeNix;Password=YOUR_DB_PASSWORD";
                     SqlConnection myconn = new SqlConnection(ConnString);
                     SqlConnection cnx = new SqlConnection(ConnString);
                     string str = "select distinct(scannedbatchid) from XCARRIER_SUPPLIER_BATCH_SHIPMENTS where (SHIPDATE >='" + fdate + " " + From_time + "' and SHIPDATE <='" + todate + " " + To_time + "')";
@@ -379,7 +381,7 @@ namespace BATCHSHIPMENTS_EOD
                                 string User1 = "ws.user";
                                 string pws = "YOUR_X3_PASSWORD";
                                 string user = User1 + ":" + pws;
-                                System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create("http://x3.example:8124/soap-generic/syracuse/collaboration/syracuse/CAdxWebServiceXmlCC");
+                                System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
                                 byte[] data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                                 string svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
@@ -511,7 +513,7 @@ namespace BATCHSHIPMENTS_EOD
                                      User1 = "ws.user";
                                      pws = "YOUR_X3_PASSWORD";
                                      user = User1 + ":" + pws;
-                                    HttpWebRequest httpWRequest1 = (HttpWebRequest)System.Net.WebRequest.Create("http://x3.example:8124/soap-generic/syracuse/collaboration/syracuse/CAdxWebServiceXmlCC");
+                                    HttpWebRequest httpWRequest1 = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
                                      data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                                      svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
@@ -622,7 +624,6 @@ namespace BATCHSHIPMENTS_EOD
                 DataSet ds_ponos = new DataSet();
                 try {
                     string res = "";
-                    string ConnString = "MultipleActiveResultSets=True;Data Source=sqlqa.example\\EMQA;Initial Catalog=XCarrier;User ID=QuabeNix;Password=YOUR_DB_PASSWORD";
                     SqlConnection myconn = new SqlConnection(ConnString);
                     SqlConnection cnx = new SqlConnection(ConnString);
                     string str = "";
@@ -685,7 +686,7 @@ namespace BATCHSHIPMENTS_EOD
                             string User1 = "ws.user";
                             string pws = "YOUR_X3_PASSWORD";
                             string user = User1 + ":" + pws;
-                            System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create("http://x3-legacy.example:28880/adxwsvc/services/CAdxWebServiceXmlCC?wsdl");
+                            System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create(X3LegacyUrl);
 
                             byte[] data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                             string svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
@@ -782,7 +783,7 @@ namespace BATCHSHIPMENTS_EOD
                                     User1 = "ws.user";
                                     pws = "YOUR_X3_PASSWORD";
                                     user = User1 + ":" + pws;
-                                     httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create("http://x3-legacy.example:28880/adxwsvc/services/CAdxWebServiceXmlCC?wsdl");
+                                     httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create(X3LegacyUrl);
 
                                     data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                                     svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
@@ -880,7 +881,6 @@ namespace BATCHSHIPMENTS_EOD
                 try
                 {
                     string res = "";
-                    string ConnString = "MultipleActiveResultSets=True;Data Source=sqlqa.example\\EMQA;Initial Catalog=XCarrier;User ID=QuabeNix;Password=YOUR_DB_PASSWORD";
                     SqlConnection myconn = new SqlConnection(ConnString);
                     SqlConnection cnx = new SqlConnection(ConnString);
                     string str = "";
@@ -1009,7 +1009,7 @@ namespace BATCHSHIPMENTS_EOD
                             string User1 = "ws.user";
                             string pws = "YOUR_X3_PASSWORD";
                             string user = User1 + ":" + pws;
-                            System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create("http://x3.example:8124/soap-generic/syracuse/collaboration/syracuse/CAdxWebServiceXmlCC");
+                            System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
                             byte[] data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                             string svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
@@ -1162,7 +1162,7 @@ namespace BATCHSHIPMENTS_EOD
                                  User1 = "ws.user";
                                  pws = "YOUR_X3_PASSWORD";
                                  user = User1 + ":" + pws;
-                                System.Net.HttpWebRequest httpWRequest1 = (HttpWebRequest)System.Net.WebRequest.Create("http://x3.example:8124/soap-generic/syracuse/collaboration/syracuse/CAdxWebServiceXmlCC");
+                                System.Net.HttpWebRequest httpWRequest1 = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
                                  data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                                  svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
@@ -1260,7 +1260,6 @@ namespace BATCHSHIPMENTS_EOD
                 try
                 {
                     string res = "";
-                    string ConnString = "MultipleActiveResultSets=True;Data Source=sqlqa.example\\EMQA;Initial Catalog=XCarrier;User ID=QuabeNix;Password=YOUR_DB_PASSWORD";
                     SqlConnection myconn = new SqlConnection(ConnString);
                     SqlConnection cnx = new SqlConnection(ConnString);
                     string str = "select distinct BatchNo, InvoiceNo from XCARRIER_EDI_BATCH_STANDARD where  PIStatus is NULL and not BatchNo is NULL group by InvoiceNo , batchno";
@@ -1332,7 +1331,7 @@ namespace BATCHSHIPMENTS_EOD
                                 {
                                     string webFolder1 = @"C:\Quabenix\PurchaseInvoice\request";
 
-                                    using (System.IO.StreamWriter outputFile = new System.IO.StreamWriter(webFolder1 + "\\create_PI_request_" + ds.Tables[0].Rows[j]["ScannedBatchID"].ToString() + "_" + j.ToString() + ".xml"))
+                                    using (System.IO.StreamWriter outputFile = new System.IO.StreamWriter(webFolder1 + "\\create_PI_request_" + ds.Tables[0].Rows[j]["BatchNo"].ToString() + "_" + j.ToString() + ".xml"))
                                     {
 
                                         outputFile.Write(soap);
@@ -1349,7 +1348,7 @@ namespace BATCHSHIPMENTS_EOD
                                 string User1 = "ws.user";
                                 string pws = "YOUR_X3_PASSWORD";
                                 string user = User1 + ":" + pws;
-                                System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create("http://x3.example:8124/soap-generic/syracuse/collaboration/syracuse/CAdxWebServiceXmlCC");
+                                System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
                                 byte[] data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                                 string svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
@@ -1402,7 +1401,7 @@ namespace BATCHSHIPMENTS_EOD
                                     try
                                     {
                                         string webFolder1 = @"C:\Quabenix\PurchaseInvoice\response";
-                                        using (System.IO.StreamWriter outputFile = new System.IO.StreamWriter(webFolder1 + "\\Create_PI_Response_" + ds.Tables[0].Rows[j]["ScannedBatchID"].ToString() + "_" + j.ToString() + ".xml"))
+                                        using (System.IO.StreamWriter outputFile = new System.IO.StreamWriter(webFolder1 + "\\Create_PI_Response_" + ds.Tables[0].Rows[j]["BatchNo"].ToString() + "_" + j.ToString() + ".xml"))
                                         {
 
                                             outputFile.Write(Response.ToString());
@@ -1463,7 +1462,7 @@ namespace BATCHSHIPMENTS_EOD
                                     {
                                         string webFolder1 = @"C:\Quabenix\BatchTrackNo\request";
 
-                                        using (System.IO.StreamWriter outputFile = new System.IO.StreamWriter(webFolder1 + "\\Create_BatchTrack_Request_" + ds.Tables[0].Rows[j]["ScannedBatchID"].ToString() + ".xml"))
+                                        using (System.IO.StreamWriter outputFile = new System.IO.StreamWriter(webFolder1 + "\\Create_BatchTrack_Request_" + ds.Tables[0].Rows[j]["BatchNo"].ToString() + ".xml"))
                                         {
 
                                             outputFile.Write(soap);
@@ -1474,7 +1473,7 @@ namespace BATCHSHIPMENTS_EOD
                                     User1 = "ws.user";
                                     pws = "YOUR_X3_PASSWORD";
                                     user = User1 + ":" + pws;
-                                    System.Net.HttpWebRequest httpWRequest1 = (HttpWebRequest)System.Net.WebRequest.Create("http://x3.example:8124/soap-generic/syracuse/collaboration/syracuse/CAdxWebServiceXmlCC");
+                                    System.Net.HttpWebRequest httpWRequest1 = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
                                     data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                                     svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
@@ -1516,7 +1515,7 @@ namespace BATCHSHIPMENTS_EOD
                                         {
                                             string webFolder1 = @"C:\Quabenix\BatchTrackNo\response";
 
-                                            using (System.IO.StreamWriter outputFile = new System.IO.StreamWriter(webFolder1 + "\\Create_BatchTrack_Response_" + ds.Tables[0].Rows[j]["ScannedBatchID"].ToString() + ".xml"))
+                                            using (System.IO.StreamWriter outputFile = new System.IO.StreamWriter(webFolder1 + "\\Create_BatchTrack_Response_" + ds.Tables[0].Rows[j]["BatchNo"].ToString() + ".xml"))
                                             {
 
                                                 outputFile.Write(result.ToString());
@@ -1589,7 +1588,6 @@ namespace BATCHSHIPMENTS_EOD
                 try
                 {
                     string res = "";
-                    string ConnString = "MultipleActiveResultSets=True;Data Source=sqlqa.example\\EMQA;Initial Catalog=XCarrier;User ID=QuabeNix;Password=YOUR_DB_PASSWORD";
                     SqlConnection myconn = new SqlConnection(ConnString);
                     SqlConnection cnx = new SqlConnection(ConnString);
                     string str = "";
@@ -1679,7 +1677,7 @@ namespace BATCHSHIPMENTS_EOD
                             {
                                 string webFolder1 = @"C:\Quabenix\request";
 
-                                using (System.IO.StreamWriter outputFile = new System.IO.StreamWriter(webFolder1 + "\\create_PI_PO_request_" + ds.Tables[0].Rows[j]["DELIVERY_NUM"].ToString() + ".xml"))
+                                using (System.IO.StreamWriter outputFile = new System.IO.StreamWriter(webFolder1 + "\\create_PI_PO_request_" + ds.Tables[0].Rows[j]["PONo"].ToString() + ".xml"))
                                 {
 
                                     outputFile.Write(soap);
@@ -1691,7 +1689,7 @@ namespace BATCHSHIPMENTS_EOD
                             string User1 = "ws.user";
                             string pws = "YOUR_X3_PASSWORD";
                             string user = User1 + ":" + pws;
-                            System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create("http://x3.example:8124/soap-generic/syracuse/collaboration/syracuse/CAdxWebServiceXmlCC");
+                            System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
                             byte[] data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                             string svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
@@ -1813,7 +1811,7 @@ namespace BATCHSHIPMENTS_EOD
                                 {
                                     string webFolder1 = @"C:\Quabenix\request";
 
-                                    using (System.IO.StreamWriter outputFile = new System.IO.StreamWriter(webFolder1 + "\\Create_PO_Track_Request_" + ds.Tables[0].Rows[j]["DELIVERY_NUM"].ToString() + ".xml"))
+                                    using (System.IO.StreamWriter outputFile = new System.IO.StreamWriter(webFolder1 + "\\Create_PO_Track_Request_" + ds.Tables[0].Rows[j]["PONo"].ToString() + ".xml"))
                                     {
 
                                         outputFile.Write(soap);
@@ -1823,7 +1821,7 @@ namespace BATCHSHIPMENTS_EOD
                                 User1 = "ws.user";
                                 pws = "YOUR_X3_PASSWORD";
                                 user = User1 + ":" + pws;
-                                System.Net.HttpWebRequest httpWRequest1 = (HttpWebRequest)System.Net.WebRequest.Create("http://x3.example:8124/soap-generic/syracuse/collaboration/syracuse/CAdxWebServiceXmlCC");
+                                System.Net.HttpWebRequest httpWRequest1 = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
                                 data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                                 svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
