@@ -111,7 +111,7 @@ namespace BATCHSHIPMENTS_EOD.Tests
         [Fact]
         public void TextCleanersEscapeOrDropTheirCharacters()
         {
-            Assert.Equal("A&amp;B &lt;C&gt; &apos;D&apos; EF", eod.ReplaceSpecialCharacters("  A&B <C> 'D' (E-F)  "));
+            Assert.Equal("A&amp;B &lt;C&gt; &apos;D&apos; EF 1\\2 &quot;G&quot;", eod.ReplaceSpecialCharacters("  A&B <C> 'D' (E-F) 1\\2 \"G\"  "));
             Assert.Equal("abcdefghijk", eod.removespecialcharacters("a&b<c>d\"e'f!g%h*i^j#k"));
         }
 
