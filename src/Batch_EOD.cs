@@ -131,7 +131,7 @@ namespace BATCHSHIPMENTS_EOD
                     }
                 }
                
-                if (response.StatusCode == System.Net.HttpStatusCode.OK)
+                if (response != null && response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     System.IO.Stream s = response.GetResponseStream();
                     System.Text.Encoding enc = System.Text.Encoding.GetEncoding("utf-8");
@@ -421,7 +421,7 @@ namespace BATCHSHIPMENTS_EOD
 
                                 }
 
-                                if (response.StatusCode == System.Net.HttpStatusCode.OK)
+                                if (response != null && response.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     System.IO.Stream s = response.GetResponseStream();
                                     System.Text.Encoding enc = System.Text.Encoding.GetEncoding("utf-8");
@@ -540,7 +540,7 @@ namespace BATCHSHIPMENTS_EOD
                                     try { response1 = (HttpWebResponse)httpWRequest1.GetResponse(); }
                                     catch (Exception ex)
                                     { }
-                                    if (response1.StatusCode == System.Net.HttpStatusCode.OK)
+                                    if (response1 != null && response1.StatusCode == System.Net.HttpStatusCode.OK)
                                     {
                                         System.IO.Stream s1 = response1.GetResponseStream();
                                         System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("utf-8");
@@ -724,7 +724,7 @@ namespace BATCHSHIPMENTS_EOD
 
                             }
                             
-                            if (response.StatusCode == System.Net.HttpStatusCode.OK) {
+                            if (response != null && response.StatusCode == System.Net.HttpStatusCode.OK) {
                                 System.IO.Stream s = response.GetResponseStream();
                                 System.Text.Encoding enc = System.Text.Encoding.GetEncoding("utf-8");
                                 System.IO.StreamReader loResponseStream = new System.IO.StreamReader(s);
@@ -810,7 +810,7 @@ namespace BATCHSHIPMENTS_EOD
                                     try { response1 = (HttpWebResponse)httpWRequest.GetResponse(); }
                                     catch (Exception ex)
                                     { }
-                                    if (response1.StatusCode == System.Net.HttpStatusCode.OK)
+                                    if (response1 != null && response1.StatusCode == System.Net.HttpStatusCode.OK)
                                     {
                                         System.IO.Stream s1 = response1.GetResponseStream();
                                         System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("utf-8");
@@ -941,6 +941,8 @@ namespace BATCHSHIPMENTS_EOD
                                     }
                                     ITEMNUM = ITEMNUM.Substring(0, ITEMNUM.Length - 1);
                                 }
+                                else
+                                    continue;
                                 string queryq1;
                                 queryq1 = "";
                                 queryq1 = "select distinct ITEMNUM, sum(PARTIAL_QUANTITY)as PARTIAL_QUANTITY,PRODUCT_NUM from XCARRIER_SUPPLIER_PACKINGITEMS_MASTER where HANDLING_UNIT in (" + ITEMNUM + ") group by ITEMNUM,PRODUCT_NUM";
@@ -1049,7 +1051,7 @@ namespace BATCHSHIPMENTS_EOD
 
                             }
 
-                            if (response.StatusCode == System.Net.HttpStatusCode.OK)
+                            if (response != null && response.StatusCode == System.Net.HttpStatusCode.OK)
                             {
                                 System.IO.Stream s = response.GetResponseStream();
                                 System.Text.Encoding enc = System.Text.Encoding.GetEncoding("utf-8");
@@ -1189,7 +1191,7 @@ namespace BATCHSHIPMENTS_EOD
                                 try { response1 = (HttpWebResponse)httpWRequest1.GetResponse(); }
                                 catch (Exception ex)
                                 { }
-                                if (response1.StatusCode == System.Net.HttpStatusCode.OK)
+                                if (response1 != null && response1.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     System.IO.Stream s1 = response1.GetResponseStream();
                                     System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("utf-8");
@@ -1388,7 +1390,7 @@ namespace BATCHSHIPMENTS_EOD
 
                                 }
 
-                                if (response.StatusCode == System.Net.HttpStatusCode.OK)
+                                if (response != null && response.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     System.IO.Stream s = response.GetResponseStream();
                                     System.Text.Encoding enc = System.Text.Encoding.GetEncoding("utf-8");
@@ -1500,7 +1502,7 @@ namespace BATCHSHIPMENTS_EOD
                                     try { response1 = (HttpWebResponse)httpWRequest1.GetResponse(); }
                                     catch (Exception ex)
                                     { }
-                                    if (response1.StatusCode == System.Net.HttpStatusCode.OK)
+                                    if (response1 != null && response1.StatusCode == System.Net.HttpStatusCode.OK)
                                     {
                                         System.IO.Stream s1 = response1.GetResponseStream();
                                         System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("utf-8");
@@ -1729,7 +1731,7 @@ namespace BATCHSHIPMENTS_EOD
 
                             }
 
-                            if (response.StatusCode == System.Net.HttpStatusCode.OK)
+                            if (response != null && response.StatusCode == System.Net.HttpStatusCode.OK)
                             {
                                 System.IO.Stream s = response.GetResponseStream();
                                 System.Text.Encoding enc = System.Text.Encoding.GetEncoding("utf-8");
@@ -1848,7 +1850,7 @@ namespace BATCHSHIPMENTS_EOD
                                 try { response1 = (HttpWebResponse)httpWRequest1.GetResponse(); }
                                 catch (Exception ex)
                                 { }
-                                if (response1.StatusCode == System.Net.HttpStatusCode.OK)
+                                if (response1 != null && response1.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     System.IO.Stream s1 = response1.GetResponseStream();
                                     System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("utf-8");

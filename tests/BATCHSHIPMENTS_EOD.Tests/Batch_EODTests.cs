@@ -146,17 +146,37 @@ namespace BATCHSHIPMENTS_EOD.Tests
         }
 
         [Fact]
-        public void BatchJobMarksNothingWhenX3CannotBeReached()
+        public void JobsMarkNothingAndGoOnToTheNextRowWhenX3CannotBeReached()
         {
             ScannedBatch();
+            BatchLine("B2", "MAT5", "50", "1", "TRK1", null);
+            PackedItem("S1", "HU11", "TRK11", "ITEMA", "10", "1");
+            Shipment("S3", "PO300", "TRK3", "M3", 0);
+            PackedItem("S3", "HU31", "TRK31", "ITMX", "10", "2");
+            EdiLine("B7", "PO700", "INV7", "I7", "10", "1");
+            EdiLine("B8", "PO800", null, "I8", "20", "2");
+            EdiLine(null, "PO900", "", "I9", "10", "4");
+            EdiLine(null, "PO901", "", "I9", "10", "4");
             TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
             closed.Start();
-            eod.X3Url = "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port + "/";
+            eod.X3Url = eod.X3LegacyUrl = "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port + "/";
             closed.Stop();
 
+            eod.CreatePurchaseInvoiceNew();
+            Assert.Equal(2, File.ReadAllText(@"C:\Quabenix\PurchaseInvoice\1.txt").Split(">ZPWPIH<").Length - 1);
             eod.CreateBatchPurchaseInvoiceNew();
+            eod.CreatePurchaseInvoiceUPdatedByGroup();
+            eod.CreateBatchPurchaseInvoiceEDI();
+            eod.CreatePurchaseInvoicebyEDI();
 
-            Assert.Equal(",,MANIFESTEDUP", Values("select HTSCODE from XCARRIER_SUPPLIER_BATCH_SHIPMENTS order by MATERIALID"));
+            string[] files = Directory.GetFiles(".").Select(Path.GetFileName).ToArray();
+            foreach (string request in new[] { @"PurchaseInvoice\request\create_PI_request_B1_", @"PurchaseInvoice\request\create_PI_request_B2_",
+                @"request\create_PI_PO_request_PO100", @"request\create_PI_PO_request_PO300", @"PurchaseInvoice\request\create_PI_request_B7_",
+                @"PurchaseInvoice\request\create_PI_request_B8_", @"request\create_PI_PO_request_PO900", @"request\create_PI_PO_request_PO901" })
+                Assert.Contains(files, file => file.StartsWith(@"C:\Quabenix\" + request));
+            Assert.Equal(",,MANIFESTEDUP,", Values("select HTSCODE from XCARRIER_SUPPLIER_BATCH_SHIPMENTS order by MATERIALID"));
+            Assert.Equal(",", Values("select LATITUDE from XCARRIER_SUPPLIER_SHIPMENTS"));
+            Assert.Equal(",,,", Values("select PISTATUS from XCARRIER_EDI_BATCH_STANDARD"));
         }
 
         [Fact]
@@ -181,6 +201,7 @@ namespace BATCHSHIPMENTS_EOD.Tests
         [Fact]
         public void GroupJobSumsItemsOverHandlingUnitsAndResolvesAutoThroughThePurchaseOrder()
         {
+            Shipment("S2", "PO200", "TRK2", "M2", 0);
             Shipment("S3", "PO300", "TRK3", "M3", 0);
             PackedItem("S3", "HU31", "TRK31", "ITMX", "10", "2");
             PackedItem("S3", "HU32", "TRK32", "ITMX", "10", "3");
@@ -196,7 +217,8 @@ namespace BATCHSHIPMENTS_EOD.Tests
             string auto = Call(calls, "ZPWPIH", Fld("ZPOHNUM", "PO100"));
             Assert.Contains(Fld("ZITMREF", "ITM100") + "\n" + Fld("ZITMLIN", "1000") + "\n" + Fld("ZITMQTY", "4"), auto);
             Call(calls, "ZPWPOTRACK", "<FLD NAM=\"ZPOPLIN\">1000</FLD>");
-            Assert.Equal("MANIFESTEDUP,MANIFESTEDUP", Values("select LATITUDE from XCARRIER_SUPPLIER_SHIPMENTS"));
+            Assert.Equal(",MANIFESTEDUP,MANIFESTEDUP", Values("select LATITUDE from XCARRIER_SUPPLIER_SHIPMENTS order by SHIPPING_NUM"));
+            Assert.False(File.Exists(@"C:\Quabenix\PurchaseInvoice\Exception\exceptionresult.xml"));
         }
 
         [Fact]
