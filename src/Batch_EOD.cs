@@ -99,10 +99,8 @@ namespace BATCHSHIPMENTS_EOD
 
                 string User1 = "ws.user";
                 string pws = "YOUR_X3_PASSWORD";
-                string user = User1 + ":" + pws;
                 System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
-                byte[] data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                 string svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
                 httpWRequest.Headers.Add("soapAction", ("\""));
                 httpWRequest.Headers.Add("Authorization", "Basic " + svcCredentials);
@@ -134,7 +132,6 @@ namespace BATCHSHIPMENTS_EOD
                 if (response != null && response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     System.IO.Stream s = response.GetResponseStream();
-                    System.Text.Encoding enc = System.Text.Encoding.GetEncoding("utf-8");
                     System.IO.StreamReader loResponseStream = new System.IO.StreamReader(s);
                     string Response = loResponseStream.ReadToEnd();
 
@@ -210,7 +207,6 @@ namespace BATCHSHIPMENTS_EOD
         {
             try
             {
-                string res = "";
                 if (query != null)
                     query = System.Text.RegularExpressions.Regex.Replace(query, "<password([^>]*)>.*?</password>", "<password$1>****</password>");
 
@@ -230,8 +226,6 @@ namespace BATCHSHIPMENTS_EOD
         }
         public void MailCustomer(string strException, string SMTPServer, string Port, string FromMail, string ToMail, string batch)
         {
-            string strEmailBody = "";
-            string sLine = "";
             string EmailBody = "";
             FromMail = "notifications@mailer.example";
             MailAddress objFromMail = new System.Net.Mail.MailAddress(FromMail, "xCarrier Email Notification");
@@ -291,10 +285,8 @@ namespace BATCHSHIPMENTS_EOD
                 string From_time = "00:00:00";
                 string To_time = "23:59:59";
                 string todate = DateTime.Now.Date.ToString("yyyy-MM-dd");
-                DataSet ds_ponos = new DataSet();
                 try
                 {
-                    string res = "";
                     SqlConnection myconn = new SqlConnection(ConnString);
                     SqlConnection cnx = new SqlConnection(ConnString);
                     string str = "select distinct(scannedbatchid) from XCARRIER_SUPPLIER_BATCH_SHIPMENTS where (SHIPDATE >='" + fdate + " " + From_time + "' and SHIPDATE <='" + todate + " " + To_time + "')";
@@ -380,10 +372,8 @@ namespace BATCHSHIPMENTS_EOD
 
                                 string User1 = "ws.user";
                                 string pws = "YOUR_X3_PASSWORD";
-                                string user = User1 + ":" + pws;
                                 System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
-                                byte[] data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                                 string svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
                                 httpWRequest.Headers.Add("soapAction", ("\""));
                                 httpWRequest.Headers.Add("Authorization", "Basic " + svcCredentials);
@@ -424,7 +414,6 @@ namespace BATCHSHIPMENTS_EOD
                                 if (response != null && response.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     System.IO.Stream s = response.GetResponseStream();
-                                    System.Text.Encoding enc = System.Text.Encoding.GetEncoding("utf-8");
                                     System.IO.StreamReader loResponseStream = new System.IO.StreamReader(s);
                                     string Response = loResponseStream.ReadToEnd();
 
@@ -512,10 +501,8 @@ namespace BATCHSHIPMENTS_EOD
                                     
                                      User1 = "ws.user";
                                      pws = "YOUR_X3_PASSWORD";
-                                     user = User1 + ":" + pws;
                                     HttpWebRequest httpWRequest1 = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
-                                     data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                                      svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
                                     httpWRequest1.Headers.Add("soapAction", ("\""));
                                     httpWRequest1.Headers.Add("Authorization", "Basic " + svcCredentials);
@@ -543,7 +530,6 @@ namespace BATCHSHIPMENTS_EOD
                                     if (response1 != null && response1.StatusCode == System.Net.HttpStatusCode.OK)
                                     {
                                         System.IO.Stream s1 = response1.GetResponseStream();
-                                        System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("utf-8");
                                         System.IO.StreamReader loResponseStream1 = new System.IO.StreamReader(s1);
                                         string Response1 = loResponseStream1.ReadToEnd();
 
@@ -589,7 +575,6 @@ namespace BATCHSHIPMENTS_EOD
                     }
 
                 }
-                string strresult = result.ToString();
 
             }
             catch (Exception exc)
@@ -621,9 +606,7 @@ namespace BATCHSHIPMENTS_EOD
                 string From_time = "00:00:00";
                 string To_time = "23:59:59";
                 string todate = DateTime.Now.Date.ToString("yyyy-MM-dd");
-                DataSet ds_ponos = new DataSet();
                 try {
-                    string res = "";
                     SqlConnection myconn = new SqlConnection(ConnString);
                     SqlConnection cnx = new SqlConnection(ConnString);
                     string str = "";
@@ -685,10 +668,8 @@ namespace BATCHSHIPMENTS_EOD
 
                             string User1 = "ws.user";
                             string pws = "YOUR_X3_PASSWORD";
-                            string user = User1 + ":" + pws;
                             System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create(X3LegacyUrl);
 
-                            byte[] data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                             string svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
                             httpWRequest.Headers.Add("soapAction", ("\""));
                             httpWRequest.Headers.Add("Authorization", "Basic " + svcCredentials);
@@ -726,7 +707,6 @@ namespace BATCHSHIPMENTS_EOD
                             
                             if (response != null && response.StatusCode == System.Net.HttpStatusCode.OK) {
                                 System.IO.Stream s = response.GetResponseStream();
-                                System.Text.Encoding enc = System.Text.Encoding.GetEncoding("utf-8");
                                 System.IO.StreamReader loResponseStream = new System.IO.StreamReader(s);
                                 string Response = loResponseStream.ReadToEnd();
 
@@ -782,10 +762,8 @@ namespace BATCHSHIPMENTS_EOD
                                     addquery(soap);
                                     User1 = "ws.user";
                                     pws = "YOUR_X3_PASSWORD";
-                                    user = User1 + ":" + pws;
                                      httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create(X3LegacyUrl);
 
-                                    data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                                     svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
                                     httpWRequest.Headers.Add("soapAction", ("\""));
                                     httpWRequest.Headers.Add("Authorization", "Basic " + svcCredentials);
@@ -813,7 +791,6 @@ namespace BATCHSHIPMENTS_EOD
                                     if (response1 != null && response1.StatusCode == System.Net.HttpStatusCode.OK)
                                     {
                                         System.IO.Stream s1 = response1.GetResponseStream();
-                                        System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("utf-8");
                                         System.IO.StreamReader loResponseStream1 = new System.IO.StreamReader(s1);
                                         string Response1 = loResponseStream1.ReadToEnd();
 
@@ -844,7 +821,6 @@ namespace BATCHSHIPMENTS_EOD
 
                    
                 }
-                result = result.ToString();
 
 
             }
@@ -877,10 +853,8 @@ namespace BATCHSHIPMENTS_EOD
                 string From_time = "00:00:00";
                 string To_time = "23:59:59";
                 string todate = DateTime.Now.Date.ToString("yyyy-MM-dd");
-                DataSet ds_ponos = new DataSet();
                 try
                 {
-                    string res = "";
                     SqlConnection myconn = new SqlConnection(ConnString);
                     SqlConnection cnx = new SqlConnection(ConnString);
                     string str = "";
@@ -967,8 +941,7 @@ namespace BATCHSHIPMENTS_EOD
                                 {
                                     if (ii == 0)
                                     {
-                                        string IDD = "";
-                                        IDD = GETPO_InboundSAGE(ds.Tables[0].Rows[j]["DELIVERY_NUM"].ToString(), "");
+                                        GETPO_InboundSAGE(ds.Tables[0].Rows[j]["DELIVERY_NUM"].ToString(), "");
                                         soap = soap + "<LIN NUM=\"" + lineno.ToString() + "\">" + System.Environment.NewLine;
                                         soap = soap + "<FLD NAM=\"ZPOHNUM\" >" + ds.Tables[0].Rows[j]["DELIVERY_NUM"].ToString() + "</FLD>" + System.Environment.NewLine;
                                         soap = soap + "<FLD NAM=\"ZITMREF\" >" + strLineItem + "</FLD>" + System.Environment.NewLine;
@@ -1010,10 +983,8 @@ namespace BATCHSHIPMENTS_EOD
                             }
                             string User1 = "ws.user";
                             string pws = "YOUR_X3_PASSWORD";
-                            string user = User1 + ":" + pws;
                             System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
-                            byte[] data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                             string svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
                             httpWRequest.Headers.Add("soapAction", ("\""));
                             httpWRequest.Headers.Add("Authorization", "Basic " + svcCredentials);
@@ -1054,7 +1025,6 @@ namespace BATCHSHIPMENTS_EOD
                             if (response != null && response.StatusCode == System.Net.HttpStatusCode.OK)
                             {
                                 System.IO.Stream s = response.GetResponseStream();
-                                System.Text.Encoding enc = System.Text.Encoding.GetEncoding("utf-8");
                                 System.IO.StreamReader loResponseStream = new System.IO.StreamReader(s);
                                 string Response = loResponseStream.ReadToEnd();
 
@@ -1163,10 +1133,8 @@ namespace BATCHSHIPMENTS_EOD
                                 catch (Exception ex) { Console.Write(ex.Message); }
                                  User1 = "ws.user";
                                  pws = "YOUR_X3_PASSWORD";
-                                 user = User1 + ":" + pws;
                                 System.Net.HttpWebRequest httpWRequest1 = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
-                                 data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                                  svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
                                 httpWRequest1.Headers.Add("soapAction", ("\""));
                                 httpWRequest1.Headers.Add("Authorization", "Basic " + svcCredentials);
@@ -1194,7 +1162,6 @@ namespace BATCHSHIPMENTS_EOD
                                 if (response1 != null && response1.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     System.IO.Stream s1 = response1.GetResponseStream();
-                                    System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("utf-8");
                                     System.IO.StreamReader loResponseStream1 = new System.IO.StreamReader(s1);
                                     string Response1 = loResponseStream1.ReadToEnd();
 
@@ -1224,7 +1191,6 @@ namespace BATCHSHIPMENTS_EOD
 
 
                 }
-                result = result.ToString();
 
 
 
@@ -1253,15 +1219,8 @@ namespace BATCHSHIPMENTS_EOD
 
                 string result = "";
                 string soap = "";
-                DateTime fromdate = DateTime.Today.AddDays(-3);
-                string fdate = fromdate.ToString("yyyy-MM-dd");
-                string From_time = "00:00:00";
-                string To_time = "23:59:59";
-                string todate = DateTime.Now.Date.ToString("yyyy-MM-dd");
-                DataSet ds_ponos = new DataSet();
                 try
                 {
-                    string res = "";
                     SqlConnection myconn = new SqlConnection(ConnString);
                     SqlConnection cnx = new SqlConnection(ConnString);
                     string str = "select distinct BatchNo, InvoiceNo from XCARRIER_EDI_BATCH_STANDARD where  PIStatus is NULL and not BatchNo is NULL group by InvoiceNo , batchno";
@@ -1349,10 +1308,8 @@ namespace BATCHSHIPMENTS_EOD
 
                                 string User1 = "ws.user";
                                 string pws = "YOUR_X3_PASSWORD";
-                                string user = User1 + ":" + pws;
                                 System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
-                                byte[] data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                                 string svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
                                 httpWRequest.Headers.Add("soapAction", ("\""));
                                 httpWRequest.Headers.Add("Authorization", "Basic " + svcCredentials);
@@ -1393,7 +1350,6 @@ namespace BATCHSHIPMENTS_EOD
                                 if (response != null && response.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     System.IO.Stream s = response.GetResponseStream();
-                                    System.Text.Encoding enc = System.Text.Encoding.GetEncoding("utf-8");
                                     System.IO.StreamReader loResponseStream = new System.IO.StreamReader(s);
                                     string Response = loResponseStream.ReadToEnd();
 
@@ -1474,10 +1430,8 @@ namespace BATCHSHIPMENTS_EOD
 
                                     User1 = "ws.user";
                                     pws = "YOUR_X3_PASSWORD";
-                                    user = User1 + ":" + pws;
                                     System.Net.HttpWebRequest httpWRequest1 = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
-                                    data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                                     svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
                                     httpWRequest1.Headers.Add("soapAction", ("\""));
                                     httpWRequest1.Headers.Add("Authorization", "Basic " + svcCredentials);
@@ -1505,7 +1459,6 @@ namespace BATCHSHIPMENTS_EOD
                                     if (response1 != null && response1.StatusCode == System.Net.HttpStatusCode.OK)
                                     {
                                         System.IO.Stream s1 = response1.GetResponseStream();
-                                        System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("utf-8");
                                         System.IO.StreamReader loResponseStream1 = new System.IO.StreamReader(s1);
                                         string Response1 = loResponseStream1.ReadToEnd();
 
@@ -1551,7 +1504,6 @@ namespace BATCHSHIPMENTS_EOD
                     }
 
                 }
-                result = result.ToString();
 
             }
             catch (Exception exc)
@@ -1581,15 +1533,8 @@ namespace BATCHSHIPMENTS_EOD
                
                 string soap = "";
                 string recordcheck = "";
-                DateTime fromdate = DateTime.Today;
-                string fdate = fromdate.ToString("yyyy-MM-dd");
-                string From_time = "00:00:00";
-                string To_time = "23:59:59";
-                string todate = DateTime.Now.Date.ToString("yyyy-MM-dd");
-                DataSet ds_ponos = new DataSet();
                 try
                 {
-                    string res = "";
                     SqlConnection myconn = new SqlConnection(ConnString);
                     SqlConnection cnx = new SqlConnection(ConnString);
                     string str = "";
@@ -1634,9 +1579,6 @@ namespace BATCHSHIPMENTS_EOD
                             soap = soap + "<TAB ID=\"GRP1\">" + System.Environment.NewLine;
                             int lineno = 1;
                             DataSet ds1 = new DataSet();
-                            DataSet ds2 = new DataSet();
-                            DataSet ds3 = new DataSet();
-                            string ITEMNUM = "";
                             try
                             {
                                 string query = "";
@@ -1690,10 +1632,8 @@ namespace BATCHSHIPMENTS_EOD
                             }
                             string User1 = "ws.user";
                             string pws = "YOUR_X3_PASSWORD";
-                            string user = User1 + ":" + pws;
                             System.Net.HttpWebRequest httpWRequest = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
-                            byte[] data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                             string svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
                             httpWRequest.Headers.Add("soapAction", ("\""));
                             httpWRequest.Headers.Add("Authorization", "Basic " + svcCredentials);
@@ -1734,7 +1674,6 @@ namespace BATCHSHIPMENTS_EOD
                             if (response != null && response.StatusCode == System.Net.HttpStatusCode.OK)
                             {
                                 System.IO.Stream s = response.GetResponseStream();
-                                System.Text.Encoding enc = System.Text.Encoding.GetEncoding("utf-8");
                                 System.IO.StreamReader loResponseStream = new System.IO.StreamReader(s);
                                 string Response = loResponseStream.ReadToEnd();
 
@@ -1822,10 +1761,8 @@ namespace BATCHSHIPMENTS_EOD
                                 catch (Exception ex) { Console.Write(ex.Message); }
                                 User1 = "ws.user";
                                 pws = "YOUR_X3_PASSWORD";
-                                user = User1 + ":" + pws;
                                 System.Net.HttpWebRequest httpWRequest1 = (HttpWebRequest)System.Net.WebRequest.Create(X3Url);
 
-                                data = UTF8Encoding.UTF8.GetBytes(user.ToCharArray());
                                 svcCredentials = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(User1 + ":" + pws));
                                 httpWRequest1.Headers.Add("soapAction", ("\""));
                                 httpWRequest1.Headers.Add("Authorization", "Basic " + svcCredentials);
@@ -1853,7 +1790,6 @@ namespace BATCHSHIPMENTS_EOD
                                 if (response1 != null && response1.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
                                     System.IO.Stream s1 = response1.GetResponseStream();
-                                    System.Text.Encoding enc1 = System.Text.Encoding.GetEncoding("utf-8");
                                     System.IO.StreamReader loResponseStream1 = new System.IO.StreamReader(s1);
                                     string Response1 = loResponseStream1.ReadToEnd();
 
@@ -1886,7 +1822,6 @@ namespace BATCHSHIPMENTS_EOD
 
 
                 }
-                result = result.ToString();
 
 
 
