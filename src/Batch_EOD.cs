@@ -159,7 +159,6 @@ namespace BATCHSHIPMENTS_EOD
 
                     XmlNodeList nodes_GRP = xDoc.SelectNodes("RESULT/GRP/FLD");
 
-                    if (nodes_GRP.Count > 0) ;
 
                     res += "<Response>";
                     res += "<ITEM>";
