@@ -209,14 +209,14 @@ namespace BATCHSHIPMENTS_EOD
                 if (query != null)
                     query = System.Text.RegularExpressions.Regex.Replace(query, "<password([^>]*)>.*?</password>", "<password$1>****</password>");
 
-                string mystr = @"C:\Quabenix\PurchaseInvoice\1.txt";
-                System.IO.StreamWriter local = new System.IO.StreamWriter(mystr, true);
+                string logFile = @"C:\Quabenix\PurchaseInvoice\1.txt";
+                System.IO.StreamWriter outputFile = new System.IO.StreamWriter(logFile, true);
 
-                local.WriteLine(System.Environment.NewLine
+                outputFile.WriteLine(System.Environment.NewLine
                 + "************************************************************************"
                 + System.Environment.NewLine + query);
 
-                local.Close();
+                outputFile.Close();
 
                
             }
@@ -897,7 +897,7 @@ namespace BATCHSHIPMENTS_EOD
                             DataSet ds1 = new DataSet();
                             DataSet ds2 = new DataSet();
                             DataSet ds3 = new DataSet();
-                            string ITEMNUM = "";
+                            string HandlingUnitParams = "";
                             try
                             {
                                 string query = "";
@@ -910,21 +910,21 @@ namespace BATCHSHIPMENTS_EOD
                                 {
                                     for (int qq = 0; qq <= ds3.Tables[0].Rows.Count - 1; qq++)
                                     {
-                                        ITEMNUM = ITEMNUM + "@HU" + qq.ToString() + ",";
+                                        HandlingUnitParams = HandlingUnitParams + "@HU" + qq.ToString() + ",";
                                     }
-                                    ITEMNUM = ITEMNUM.Substring(0, ITEMNUM.Length - 1);
+                                    HandlingUnitParams = HandlingUnitParams.Substring(0, HandlingUnitParams.Length - 1);
                                 }
                                 else
                                     continue;
                                 string queryq1;
                                 queryq1 = "";
-                                queryq1 = "select distinct ITEMNUM, sum(PARTIAL_QUANTITY)as PARTIAL_QUANTITY,PRODUCT_NUM from XCARRIER_SUPPLIER_PACKINGITEMS_MASTER where HANDLING_UNIT in (" + ITEMNUM + ") group by ITEMNUM,PRODUCT_NUM";
+                                queryq1 = "select distinct ITEMNUM, sum(PARTIAL_QUANTITY)as PARTIAL_QUANTITY,PRODUCT_NUM from XCARRIER_SUPPLIER_PACKINGITEMS_MASTER where HANDLING_UNIT in (" + HandlingUnitParams + ") group by ITEMNUM,PRODUCT_NUM";
                                 SqlDataAdapter da1 = new SqlDataAdapter(queryq1, myconn);
                                 for (int qq = 0; qq < ds3.Tables[0].Rows.Count; qq++)
                                     da1.SelectCommand.Parameters.AddWithValue("@HU" + qq.ToString(), ds3.Tables[0].Rows[qq]["HANDLING_UNIT"].ToString());
                                 da1.Fill(ds1);
                                 string queryq2 = "";
-                                queryq2 = "select TRACKING_NUM,* from XCARRIER_SUPPLIER_PACKAGE_MASTER where  HANDLING_UNIT in  (" + ITEMNUM + ")";
+                                queryq2 = "select TRACKING_NUM,* from XCARRIER_SUPPLIER_PACKAGE_MASTER where  HANDLING_UNIT in  (" + HandlingUnitParams + ")";
                                 SqlDataAdapter da2 = new SqlDataAdapter(queryq2, myconn);
                                 for (int qq = 0; qq < ds3.Tables[0].Rows.Count; qq++)
                                     da2.SelectCommand.Parameters.AddWithValue("@HU" + qq.ToString(), ds3.Tables[0].Rows[qq]["HANDLING_UNIT"].ToString());
